@@ -1,3 +1,4 @@
+using Luke.Utils;
 using Matthew;
 using Matthew.Model;
 using Matthew.Resources;
@@ -6,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace Mark
@@ -63,6 +65,32 @@ namespace Mark
         private static readonly Dictionary<string, IResponse> _Response = new Dictionary<string, IResponse>();
 
         /// <summary>
+        /// The engine's first call; arg is the engine library's handle as a decimal number.
+        /// </summary>
+        public static int Connect(string arg)
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += LoadFromSameFolder;
+            Bind(new IntPtr(long.Parse(arg)));
+            return 0;
+        }
+
+        /// <summary>
+        /// Kept apart from Connect, so that Luke and Matthew are first needed once the resolver is
+        /// hooked.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void Bind(IntPtr library)
+        {
+            LibraryHandle = library;
+            Library_RegisterDelegate = Marshal.GetDelegateForFunctionPointer<Fn_Library_RegisterDelegate>(
+                LibrayUtils.GetProcAddress(library, nameof(Library_RegisterDelegate)));
+            Library_QueryInfo = Marshal.GetDelegateForFunctionPointer<Fn_Library_QueryInfo>(
+                LibrayUtils.GetProcAddress(library, nameof(Library_QueryInfo)));
+            RuntimeHelpers.RunClassConstructor(typeof(Shepherd).TypeHandle);
+            RuntimeHelpers.RunClassConstructor(typeof(Helium).TypeHandle);
+        }
+
+        /// <summary>
         /// Resolves a missing assembly as a .dll named after the simple assembly name, in this
         /// assembly's folder; returns null when no such file exists.
         /// </summary>
@@ -94,6 +122,7 @@ namespace Mark
         {
             var wrap = new ResponseWrap<T>(call);
             _Response.Add(name, wrap);
+            Library_RegisterDelegate(name, wrap.Extract());
             return wrap.Response;
         }
     }

@@ -54,6 +54,40 @@ namespace Mark
             MarkMain.RegisterResponse<Fn_CacheCleanupTagCallback>("Helium.FinalizeProperty", PropertyModel.FinalizeProperty);
         }
 
+        public static unsafe void Run(IntPtr data)
+        {
+            var args = (RunHeliumArgs*)data.ToPointer();
+            MainViewHandle = args->_Main;
+            LibraryHandle = args->_Handle;
+            NativeStubs.Connect(LibraryHandle);
+            ConnectRt(LibraryHandle);
+
+            Ghost = new MarkGhost(MainViewHandle);
+            MatthewMain.Ghost = Ghost;
+            Ghost.Connect();
+
+            foreach (var name in ReadNames(args->_Types, args->_TypesSize))
+                ReflectionType.GetType(name);
+            foreach (var name in ReadNames(args->_Funcs, args->_FuncsSize))
+                ReflectionType.GetType(name);
+            ReflectionType.EventNames = ReadNames(args->_Events, args->_EventsSize);
+
+            ResourceItemReflection = ReflectionType.GetType("ResourceItem");
+            SyncResources(args->_Resources, (int)args->_ResourcesSize);
+        }
+
+        /// <summary>
+        /// Reads count pointers to UTF-8 names.
+        /// </summary>
+        private static unsafe string[] ReadNames(IntPtr names, IntPtr count)
+        {
+            var ptr = (IntPtr*)names.ToPointer();
+            var result = new string[(int)count];
+            for (int i = 0; i < result.Length; ++i)
+                result[i] = MarkGhost.StringFromNativeUtf8(ptr[i]);
+            return result;
+        }
+
         public static void ConnectWebView(IntPtr creation)
         {
             NativeWebInterop.Connect(creation);

@@ -52,7 +52,7 @@ namespace Mark
         /// Reads bytes up to the first zero and decodes them as UTF-8, so the pointer must be
         /// non-null and zero-terminated; a string of length 0 decodes to an empty string.
         /// </summary>
-        private static unsafe string StringFromNativeUtf8(IntPtr utf8)
+        internal static unsafe string StringFromNativeUtf8(IntPtr utf8)
         {
             var __nlen = 0;
             var __ptrToUtf8 = (byte*)utf8.ToPointer();

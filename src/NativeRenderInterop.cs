@@ -40,6 +40,14 @@ namespace Mark
                 handle = NativeStubs.Editor_ViewGetContext.Invoke(view);
             }
         }
+        protected override void OnDestroy(IntPtr view)
+        {
+            Helium.Ghost.RemoveNativeRenderInteropView(this);
+            if (view != IntPtr.Zero)
+            {
+                NativeStubs.Editor_DestroyView.Invoke(view);
+            }
+        }
         protected override void EditorProc(int msg, IntPtr wParam, IntPtr lParam)
         {
             MatthewMain.OnMainViewInput(msg, wParam, lParam);

@@ -123,6 +123,17 @@ namespace Mark
             base.UpdateViewSize();
         }
         /// <summary>
+        /// The URL is kept, and sent at once when the view exists; OnCreatedView sends it otherwise.
+        /// </summary>
+        public void Navigate(string url)
+        {
+            _Url = url;
+            if (ViewId != IntPtr.Zero)
+            {
+                NativeWebView.WebView_NavigateUrl(ViewId, _Url);
+            }
+        }
+        /// <summary>
         /// The behavior struct lives on the stack, so the native create call must copy the callback
         /// pointers during the call. The wrapped delegates stay pinned until OnDestroy.
         /// </summary>
@@ -154,10 +165,15 @@ namespace Mark
         {
         }
         /// <summary>
-        /// The handles are freed here, and after that native code must not call the callbacks.
+        /// The engine's view is destroyed first, so native code no longer calls the callbacks whose
+        /// handles are freed here.
         /// </summary>
         protected override void OnDestroy(IntPtr view)
         {
+            if (view != IntPtr.Zero)
+            {
+                NativeWebView.WebView_Destroy(view);
+            }
             OnTitleChangedCallback.Dispose();
             OnLoadingChangedCallback.Dispose();
             OnLoadErrorCallback.Dispose();

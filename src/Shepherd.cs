@@ -119,6 +119,15 @@ namespace Mark
         {
             NativeStubs<Interop>.Connect(lib);
         }
+        /// <summary>
+        /// While the engine is locked the main window takes no input.
+        /// </summary>
+        public static unsafe void ChangedLocked(IntPtr data)
+        {
+            var args = (ChangedLockedArgs*)data.ToPointer();
+            if (GabrielWindow.WindowInstance != null)
+                GabrielWindow.WindowInstance.IsEnabled = !args->_BeingLocked;
+        }
         public static void Close()
         {
             Application.Current.Shutdown();
