@@ -228,7 +228,7 @@ void Property_SetValueString(ptr e, ptr p, const char *data)
     }
 }
 void Property_GetValueIndirect(ptr e, ptr p, ptr address) { copy(ptype(p), (void *)address, field(e, p)); }
-void Property_GetValueCopy(ptr e, ptr p, ptr address) { copy(ptype(p), (void *)address, field(e, p)); }
+void Property_GetValueCopy(ptr e, ptr p, ptr address) { Property_GetValueIndirect(e, p, address); }
 void Property_SetValueIndirect(ptr e, ptr p, ptr address) { copy(ptype(p), field(e, p), (void *)address); }
 
 /* ---- collections ---- */
