@@ -89,16 +89,16 @@ namespace Tests
         public void StringsKeepTheirText()
         {
             const string text = "Grüße, 世界";
-            foreach (var type in new[] { "string", "wstring", "name" })
+            foreach (var (type, write, read) in new (string, Action<IntPtr, string>, Func<IntPtr, string>)[] {
+                ("string", _Ghost.ToNativeString, _Ghost.FromNativeString),
+                ("wstring", _Ghost.ToNativeWString, _Ghost.FromNativeWString),
+                ("name", _Ghost.ToNativeName, _Ghost.FromNativeName) })
             {
                 var instance = Engine_NewInstance(type);
                 Assert.Equal(_Ghost.GetTypeEntity(type), _Ghost.GetDynamicType(instance));
                 var data = _Ghost.GetDynamicData(instance);
-                if (type == "string") _Ghost.ToNativeString(data, text);
-                if (type == "wstring") _Ghost.ToNativeWString(data, text);
-                if (type == "name") _Ghost.ToNativeName(data, text);
-                Assert.Equal(text, type == "string" ? _Ghost.FromNativeString(data)
-                    : type == "wstring" ? _Ghost.FromNativeWString(data) : _Ghost.FromNativeName(data));
+                write(data, text);
+                Assert.Equal(text, read(data));
             }
         }
 
