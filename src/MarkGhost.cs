@@ -54,10 +54,10 @@ namespace Mark
         /// </summary>
         internal static unsafe string StringFromNativeUtf8(IntPtr utf8)
         {
-            var __nlen = 0;
-            var __ptrToUtf8 = (byte*)utf8.ToPointer();
-            while (__ptrToUtf8[__nlen] != 0) ++__nlen;
-            return Encoding.UTF8.GetString(__ptrToUtf8, __nlen);
+            var length = 0;
+            var bytes = (byte*)utf8.ToPointer();
+            while (bytes[length] != 0) ++length;
+            return Encoding.UTF8.GetString(bytes, length);
         }
         public override string FromNativeString(IntPtr native)
         {
@@ -89,12 +89,11 @@ namespace Mark
             // A 64-byte scratch buffer on the stack is handed to the native getter, and the same
             // address goes to the cleanup call, so the decode on the next lines must finish before
             // cleanup runs.
-            var __pstr = stackalloc byte[64];
-            var __ptr = __pstr;
+            var buffer = stackalloc byte[64];
             // The string is copied into managed memory before cleanup, because the returned
             // pointer may refer to the scratch buffer or to storage that cleanup releases.
-            var result = StringFromNativeUtf8(NativeStubs.Property_GetValueString.Invoke(entity, prop, (IntPtr)__ptr));
-            NativeStubs.Property_GetValueStringCleanup.Invoke((IntPtr)__ptr);
+            var result = StringFromNativeUtf8(NativeStubs.Property_GetValueString.Invoke(entity, prop, (IntPtr)buffer));
+            NativeStubs.Property_GetValueStringCleanup.Invoke((IntPtr)buffer);
             return result;
         }
         public override void SetPropertyValueString(IntPtr entity, IntPtr prop, string data)
@@ -127,8 +126,8 @@ namespace Mark
         }
         public override object GetValueByIndex(IntPtr entity, IntPtr prop, uint index)
         {
-            var __item_type = NativeStubs.Property_CollectionGetItemType.Invoke(entity, prop);
-            return ReflectionType.GenericDataToObject(NativeStubs.Property_CollectionGetValueByIndex.Invoke(entity, prop, index), __item_type);
+            var item_type = NativeStubs.Property_CollectionGetItemType.Invoke(entity, prop);
+            return ReflectionType.GenericDataToObject(NativeStubs.Property_CollectionGetValueByIndex.Invoke(entity, prop, index), item_type);
         }
         public override bool InsertByKey(IntPtr entity, IntPtr prop, object key, object val)
         {
@@ -164,15 +163,15 @@ namespace Mark
         }
         public override object IteratorKey(IntPtr iterator)
         {
-            var __r = NativeStubs.Property_CollectionIteratorKey.Invoke(iterator);
-            var __t = NativeStubs.Property_CollectionIteratorKeyType.Invoke(iterator);
-            return ReflectionType.GenericDataToObject(__r, __t);
+            var key = NativeStubs.Property_CollectionIteratorKey.Invoke(iterator);
+            var key_type = NativeStubs.Property_CollectionIteratorKeyType.Invoke(iterator);
+            return ReflectionType.GenericDataToObject(key, key_type);
         }
         public override object IteratorValue(IntPtr iterator)
         {
-            var __r = NativeStubs.Property_CollectionIteratorValue.Invoke(iterator);
-            var __t = NativeStubs.Property_CollectionIteratorValueType.Invoke(iterator);
-            return ReflectionType.GenericDataToObject(__r, __t);
+            var value = NativeStubs.Property_CollectionIteratorValue.Invoke(iterator);
+            var value_type = NativeStubs.Property_CollectionIteratorValueType.Invoke(iterator);
+            return ReflectionType.GenericDataToObject(value, value_type);
         }
         public override IntPtr IteratorIndirect(IntPtr iterator)
         {
@@ -204,9 +203,9 @@ namespace Mark
         /// </summary>
         public override void SerializeObject(IntPtr instance, out string value)
         {
-            var __cache_item = NativeStubs.Type_BeginSerialize.Invoke(instance);
-            value = StringFromNativeUtf8(NativeStubs.String_DataFromNative.Invoke(__cache_item));
-            NativeStubs.Type_EndSerialize.Invoke(__cache_item);
+            var cache_item = NativeStubs.Type_BeginSerialize.Invoke(instance);
+            value = StringFromNativeUtf8(NativeStubs.String_DataFromNative.Invoke(cache_item));
+            NativeStubs.Type_EndSerialize.Invoke(cache_item);
         }
         /// <summary>
         /// The handle is kept in a static field, so a second instance overwrites it for every
@@ -335,7 +334,7 @@ namespace Mark
         /// </summary>
         public override void Close()
         {
-            ((IRenderView)_MainViewHost).CloseView();
+            _MainViewHost.CloseView();
             MatthewMain.FinalizeShell();
             NativeStubs.Editor_ShutDown.Invoke();
         }
