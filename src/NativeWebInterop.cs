@@ -20,11 +20,11 @@ namespace Mark
         internal delegate void Fn_OnPopupCallback([MarshalAs(UnmanagedType.LPWStr)] string url);
         internal static class NativeWebView {
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-            internal delegate IntPtr Fn_WebView_Create(IntPtr type, IntPtr behavior);
+            internal delegate IntPtr Fn_WebView_Create(IntPtr parent, IntPtr behavior);
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-            internal delegate IntPtr Fn_WebView_Destroy(IntPtr type);
+            internal delegate IntPtr Fn_WebView_Destroy(IntPtr view);
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-            internal delegate IntPtr Fn_WebView_GetHandle(IntPtr parent);
+            internal delegate IntPtr Fn_WebView_GetHandle(IntPtr view);
             [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
             internal delegate void Fn_WebView_NavigateUrl(IntPtr view, [MarshalAs(UnmanagedType.LPUTF8Str)] string url);
             internal static Fn_WebView_Create WebView_Create;
@@ -44,10 +44,8 @@ namespace Mark
                     {
                         field.SetValue(
                             null,
-                            Convert.ChangeType(
-                                Marshal.GetDelegateForFunctionPointer(
-                                    LibrayUtils.GetProcAddress(library, field.Name),
-                                    field.FieldType),
+                            Marshal.GetDelegateForFunctionPointer(
+                                LibrayUtils.GetProcAddress(library, field.Name),
                                 field.FieldType));
                     }
                 }
