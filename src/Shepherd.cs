@@ -29,27 +29,27 @@ namespace Mark
         /// </summary>
         public struct AddWatcherArgs
         {
-            public System.IntPtr _Item;
-            public System.IntPtr _Group;
-            public System.IntPtr _Label;
+            public IntPtr _Item;
+            public IntPtr _Group;
+            public IntPtr _Label;
             [MarshalAs(UnmanagedType.U1)]
-            public System.Boolean _IsInteger;
+            public Boolean _IsInteger;
             [MarshalAs(UnmanagedType.U1)]
-            public System.Boolean _IsMemory;
+            public Boolean _IsMemory;
             [MarshalAs(UnmanagedType.U1)]
-            public System.Boolean _IsTime;
+            public Boolean _IsTime;
         }
         public struct ChangedLockedArgs
         {
             [MarshalAs(UnmanagedType.U1)]
-            public System.Boolean _BeingLocked;
+            public Boolean _BeingLocked;
         }
         /// <summary>
         /// All callbacks use the cdecl convention, so the native side must declare them the same
         /// way.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        internal delegate void Fn_BooleanOutArg([MarshalAs(UnmanagedType.U1)] ref System.Boolean version);
+        internal delegate void Fn_BooleanOutArg([MarshalAs(UnmanagedType.U1)] ref Boolean value);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         internal delegate void Fn_DataArg(IntPtr ptr);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -60,15 +60,15 @@ namespace Mark
         [return: MarshalAs(UnmanagedType.U1)]
         internal delegate Boolean Fn_ShowLauncher();
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-        internal delegate void Fn_StringArg([MarshalAs(UnmanagedType.LPStr)] string version);
+        internal delegate void Fn_StringArg([MarshalAs(UnmanagedType.LPStr)] string value);
         /// <summary>
         /// _Item is a handle returned by AddWatcher; what _Data points to depends on which setter
         /// receives it.
         /// </summary>
         public struct SetWatcherArgs
         {
-            public System.IntPtr _Item;
-            public System.IntPtr _Data;
+            public IntPtr _Item;
+            public IntPtr _Data;
         }
 
         /// <summary>
@@ -162,7 +162,7 @@ namespace Mark
             // which is NaN rather than an exception. Example: 3 completed of 4 required gives
             // 0.75.
             SplashScreen.UpdateProgress(
-                (double)_CompletedPrerequisite / (double)_RequiredPrerequisite
+                (double)_CompletedPrerequisite / _RequiredPrerequisite
             );
         }
 
